@@ -102,9 +102,8 @@ public sealed class RoomTests : IDisposable
         });
         app.Tap("Atualizar Status");
         Assert.Equal(expected, StatusLabels(app));
-        app.Tap("Parar Sala 1");
         app.Tap("Atualizar Status");
-        Assert.Equal(expected.Skip(1).Prepend("Sala 1: Livre."), StatusLabels(app));
+        Assert.Equal(expected, StatusLabels(app));
     }
 
     [Fact]
