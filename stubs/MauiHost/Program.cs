@@ -106,7 +106,7 @@ public class MauiHost
         {
             SynchronizationContext.SetSynchronizationContext(previous);
         }
-        SpinWait.SpinUntil(() => context.Pending == 0, TimeSpan.FromSeconds(3));
+        SpinWait.SpinUntil(() => context.Pending == 0, TimeSpan.FromSeconds(5));
     }
 
     class CountingContext : SynchronizationContext
