@@ -29,20 +29,29 @@ public partial class ConfigPage : ContentPage
     private void OnSalvarClicked(object sender, EventArgs e)
     {
         // Each key must match the one read in CarregarConfiguracao, or saved addresses will not
-        // reappear.
-        Preferences.Set("Sala1IP", Sala1Entry.Text);
-        Preferences.Set("Sala2IP", Sala2Entry.Text);
-        Preferences.Set("Sala3IP", Sala3Entry.Text);
-        Preferences.Set("Sala4IP", Sala4Entry.Text);
-        Preferences.Set("Sala5IP", Sala5Entry.Text);
-        Preferences.Set("Sala6IP", Sala6Entry.Text);
-        Preferences.Set("Sala7IP", Sala7Entry.Text);
-        Preferences.Set("Sala8IP", Sala8Entry.Text);
-        Preferences.Set("Sala9IP", Sala9Entry.Text);
-        Preferences.Set("Sala10IP", Sala10Entry.Text);
+        // reappear. A blank entry removes its key, so the main page falls back to that room's
+        // default address.
+        SalvarIP("Sala1IP", Sala1Entry.Text);
+        SalvarIP("Sala2IP", Sala2Entry.Text);
+        SalvarIP("Sala3IP", Sala3Entry.Text);
+        SalvarIP("Sala4IP", Sala4Entry.Text);
+        SalvarIP("Sala5IP", Sala5Entry.Text);
+        SalvarIP("Sala6IP", Sala6Entry.Text);
+        SalvarIP("Sala7IP", Sala7Entry.Text);
+        SalvarIP("Sala8IP", Sala8Entry.Text);
+        SalvarIP("Sala9IP", Sala9Entry.Text);
+        SalvarIP("Sala10IP", Sala10Entry.Text);
 
         // Not awaited, so the alert shows while the handler has already returned.
         DisplayAlert("Sucesso", "Configuração salva com sucesso!", "OK");
+    }
+
+    private static void SalvarIP(string chave, string? ip)
+    {
+        if (string.IsNullOrWhiteSpace(ip))
+            Preferences.Remove(chave);
+        else
+            Preferences.Set(chave, ip);
     }
 
     private async void OnVoltarClicked(object sender, EventArgs e)

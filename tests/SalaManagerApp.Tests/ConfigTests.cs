@@ -36,6 +36,8 @@ public class ConfigTests
         var saved = app.SavedPreferences();
         Assert.Equal("127.0.0.2", saved["Sala2IP"]);
         Assert.Equal("127.0.0.10", saved["Sala10IP"]);
+        // A room left blank keeps no saved value, so the main page falls back to its default.
+        Assert.False(saved.ContainsKey("Sala3IP"));
 
         app.Tap("Voltar");
         Assert.IsType<MainPage>(app.Host.CurrentPage);
