@@ -12,6 +12,7 @@ namespace SalaManagerApp
     public partial class MainPage : ContentPage
     {
         List<string> salaIps;
+        int atualizacao;
 
         public MainPage()
         {
@@ -98,7 +99,9 @@ namespace SalaManagerApp
 
         private async void OnAtualizarStatus(object sender, EventArgs e)
         {
-            // Cleared first so repeated refreshes do not stack old labels under new ones.
+            // Cleared first so repeated refreshes do not stack old labels under new ones; a refresh
+            // still waiting when a newer one starts adds no more labels.
+            var estaAtualizacao = ++atualizacao;
             StatusLayout.Children.Clear();
 
             using var client = new HttpClient();
@@ -124,6 +127,10 @@ namespace SalaManagerApp
                 catch
                 {
                     statusTexto = "Sala inacessível.";
+                }
+                if (estaAtualizacao != atualizacao)
+                {
+                    return;
                 }
 
                 // i + 1 turns the zero-based index into the room number shown on the buttons.
